@@ -3,6 +3,7 @@ namespace MiraTra.Sage100.Elroza.Core.Datatypes
     using System;
     using System.Collections.Generic;
     using Sagede.OfficeLine.Engine;
+    using Sagede.OfficeLine.Wawi.Tools;
 
     public class BelegPositionDto
     {
@@ -27,6 +28,14 @@ namespace MiraTra.Sage100.Elroza.Core.Datatypes
         public DateTime Liefertermin { get; set; }
 
         public string Memo { get; set; }
+
+        public string Kostenstelle { get; set; }
+
+        public string Kostentraeger { get; set; }
+
+        public int RahmenvertragID { get; set; }
+
+        public Positionstyp Positionstyp { get; set; } = Positionstyp.Artikel;
 
         public UserDefinedFieldCollection UserProperties { get; set; }
         public List<BelegPositionLagerDto> Lager { get; set; }
