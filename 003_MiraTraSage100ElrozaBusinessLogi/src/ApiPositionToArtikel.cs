@@ -239,8 +239,8 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic
             }
 
             decimal? rahmenpreis = rav.Rahmenpreis;
-            // A contract price of zero or less rejects the contract.
-            if (rav.Rahmenpreis.HasValue && rav.Rahmenpreis.Value <= 0)
+            // A missing contract price, or one of zero or less, rejects the contract.
+            if (!rav.Rahmenpreis.HasValue || rav.Rahmenpreis.Value <= 0)
             {
                 TraceLog.LogVerbose($"Rahmenvertrag {position.RahmenvertragsHandle} hat keinen gültigen Preis.");
                 return false;

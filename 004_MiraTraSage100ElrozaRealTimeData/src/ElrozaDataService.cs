@@ -94,13 +94,13 @@ namespace MiraTra.Sage100.Elroza.RealTimeData.DataServices
                             if (string.IsNullOrEmpty(Convert.ToString(value)))
                                 up.Value = DBNull.Value;
                             else
-                                up.Value = Conversion.ToInt16(value);
+                                up.Value = Conversion.ToInt32(value);
                             break;
                         case UserDefinedFieldType.ShortInt:
                             if (string.IsNullOrEmpty(Convert.ToString(value)))
                                 up.Value = DBNull.Value;
                             else
-                                up.Value = Conversion.ToInt32(value);
+                                up.Value = Conversion.ToInt16(value);
                             break;
                         case UserDefinedFieldType.Double:
                             if (string.IsNullOrEmpty(Convert.ToString(value)))

@@ -338,6 +338,22 @@ namespace MiraTra.Sage100.Elroza.RealTimeData.DataServices
             {
                 bo.Memo = Conversion.ToString(dto["Memo"]);
             }
+			if (dto.ContainsField("Positionstyp"))
+            {
+                bo.Positionstyp = (Positionstyp)Enum.Parse(typeof(Positionstyp), Conversion.ToString(dto["Positionstyp"]));
+            }
+			if (dto.ContainsField("Kostenstelle"))
+            {
+                bo.Kostenstelle = Conversion.ToString(dto["Kostenstelle"]);
+            }
+			if (dto.ContainsField("Kostentraeger"))
+            {
+                bo.Kostentraeger = Conversion.ToString(dto["Kostentraeger"]);
+            }
+			if (dto.ContainsField("RahmenvertragID"))
+            {
+                bo.RahmenvertragID = Conversion.ToInt32(dto["RahmenvertragID"]);
+            }
 
 			// User-Properties aus DTO auf BO mappen (Präfix "KHKVKBelegePositionen_")
 			this.FillBoPosUserProperties(mandant, bo, dto);

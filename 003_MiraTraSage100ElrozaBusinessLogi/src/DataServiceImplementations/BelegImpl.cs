@@ -118,76 +118,12 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic.DataServiceImplementations
                 }
 
                 foreach (var pos in dto.Positionen)
-                {
-                    var belegPos = new BelegPosition(beleg);
-                    belegPos.Initialize(Sagede.OfficeLine.Wawi.Tools.Positionstyp.Normal);
-
-                    if (!belegPos.SetArtikel(pos.Artikelnummer, ConversionHelper.ToInt32(pos.AuspraegungsHandle)))
-                    {
-                        TraceLog.LogVerbose($"SetArtikel: { pos.Artikelnummer } konnte nicht hinzugefügt werden.");
-                        continue;
-                    }
-
-                    var sumLager = pos.Lager != null ? pos.Lager.Sum(l => l.Menge) : 0;
-                    if (sumLager > 0 && sumLager != pos.Menge)
-                        ExceptionHelper.ThrowBadRequestException("Die Summer der Lagerpositionen ist ungleich der Gesamtmenge der Position. Gesamtmenge: " + pos.Menge + " / Lagerpositionen: " + sumLager);
-
-                    if (pos.Einzelpreis > 0 && belegPos.Einzelpreis != pos.Einzelpreis)
-                    {
-                        belegPos.Einzelpreis = pos.Einzelpreis;
-                        belegPos.IstEinzelpreisManuell = true;
-                    }
-
-                    if (pos.Menge > 0 && belegPos.Menge != pos.Menge)
-                        belegPos.Menge = pos.Menge;
-
-                    if (!belegPos.IstEinzelpreisManuell)
-                        belegPos.RefreshArtikelpreis();
-
-                    if (pos.Rabatt > 0 && belegPos.Rabatt != pos.Rabatt)
-                        belegPos.Rabatt = pos.Rabatt;
-
-                    belegPos.Calculate();
-
-                    if (!string.IsNullOrWhiteSpace(pos.Bezeichnung))
-                        belegPos.Bezeichnung1 = pos.Bezeichnung.Left(50);
-
-                    if (!String.IsNullOrWhiteSpace(pos.Mengeneinheit) && LookUps.MengeneinheitIsBasisOderVerkauf(mandant, pos.Artikelnummer, pos.Mengeneinheit))
-                    {
-                        var mengenart = ElrozaBelegHelper.GetMengenartForMengeneinheit(mandant, pos.Artikelnummer, pos.Mengeneinheit);
-                        if (!mengenart.HasValue)
-                            ExceptionHelper.ThrowBadRequestException("Die Mengeneinheit '" + pos.Mengeneinheit + "' ist für den Artikel '" + pos.Artikelnummer + "' nicht gültig.");
-
-                        belegPos.Mengeneinheit = pos.Mengeneinheit;
-                        belegPos.Mengenart = mengenart.Value;
-                    }
-                    belegPos.RefreshBasismenge(true, (short)2);
-
-
-                    if (pos.Liefertermin != DateTime.MinValue)
-                        belegPos.Liefertermin = pos.Liefertermin;
-
-                    if (!String.IsNullOrWhiteSpace(pos.Memo))
-                        belegPos.Memo = pos.Memo;
-
-                    if (sumLager > 0)
-                    {
-                        belegPos.Lagerplatz.Clear();
-
-                        foreach (var lager in pos.Lager)
-                        {
-                            belegPos.Lagerplatz.Add(ElrozaLagerHelper.GetLagerPosition(mandant, lager.PlatzId, belegPos.Artikelnummer, belegPos.AuspraegungsHandle, lager.Menge, belegPos.Mengenart));
-                        }
-                    }
-                    ApplyUserDefinedFields("Pos: " + belegPos.Artikelnummer, pos.UserProperties, belegPos.UserProperties);
-
-                    beleg.Positionen.Add(belegPos);
-                }
+                    ApiPositionToSagePositionFactory.GetStrategy(pos.Positionstyp).Transform(mandant, beleg, pos);
 
                 beleg.Renumber();
                 beleg.Calculate(true);
 
-                ApplyUserDefinedFields("Beleg", dto.UserProperties, beleg.UserProperties);
+                UDFMapper.ApplyUserDefinedFields("Beleg", dto.UserProperties, beleg.UserProperties);
 
                 if (!beleg.Validate())
                     ExceptionHelper.ThrowBadRequestException(beleg.Errors);

@@ -52,6 +52,8 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic.Mapping
             dto.A2AnsprechpartnerHandle = Sagede.Core.Tools.ConversionHelper.ToInt32(beleg.A2Ansprechpartner);
             dto.A2Konto = beleg.VKRechnungsempfaenger;
             dto.Lieferbedingung = beleg.Lieferbedingung;
+            dto.Referenzzeichen = beleg.Referenzzeichen;
+            dto.ReferenzBelegHandle = beleg.VKBelegHandleVorverkaufsbeleg;
             dto.UserProperties = beleg.UserProperties;
 
             dto.Positionen = beleg.Positionen?.Select(p => new BelegPositionDto()
