@@ -156,7 +156,8 @@ namespace Sagede.OfficeLine.Wawi.BelegEngine
 
             A0Konto = konto;
             preisliste = (int?)row["Preisliste"];
-            return SetLieferadresse((int)row["Adresse"]);
+            A1Anschrift(row);
+            return true;
         }
 
         /// <summary>The address into the A1 fields.</summary>
@@ -166,7 +167,14 @@ namespace Sagede.OfficeLine.Wawi.BelegEngine
             if (row == null)
                 return Fail($"Die Adresse {adresse} ist unbekannt.");
 
-            A1AdressNummer = adresse;
+            A1Anschrift(row);
+            return true;
+        }
+
+        /// <summary>An address row of KHKAdressen into A1AdressNummer and the A1 fields.</summary>
+        private void A1Anschrift(Dictionary<string, object> row)
+        {
+            A1AdressNummer = (int)row["Adresse"];
             A1Anrede = (string)row["Anrede"];
             A1Name1 = (string)row["Name1"];
             A1Name2 = (string)row["Name2"];
@@ -175,7 +183,6 @@ namespace Sagede.OfficeLine.Wawi.BelegEngine
             A1Postleitzahl = (string)row["PLZ"];
             A1Ort = (string)row["Ort"];
             A1Land = (string)row["Land"];
-            return true;
         }
 
         /// <summary>Another account as invoice recipient: VKRechnungsempfaenger and the A2 fields from its address.</summary>
