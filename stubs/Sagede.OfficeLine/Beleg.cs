@@ -301,10 +301,11 @@ namespace Sagede.OfficeLine.Wawi.BelegEngine
             {
                 position.Handle = Convert.ToInt32(device.Scalar($"SELECT COALESCE(MAX(BelPosID), 0) + 1 FROM {Tabelle}Positionen WHERE Mandant = @p0", Mandant.Id));
                 device.Execute(
-                    $"INSERT INTO {Tabelle}Positionen (Mandant, BelPosID, BelID, Position, Positionstyp, Artikelnummer, Menge, Einzelpreis, Gesamtpreis, RahmenvertragsHandle) " +
-                    "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9)",
+                    $"INSERT INTO {Tabelle}Positionen (Mandant, BelPosID, BelID, Position, Positionstyp, Artikelnummer, Menge, Einzelpreis, Gesamtpreis, RahmenvertragsHandle, " +
+                    "Bezeichnung1, Langtext, Kostenstelle, Kostentraeger) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13)",
                     Mandant.Id, position.Handle, Handle, position.Position, position.Positionstyp.ToString(), position.Artikelnummer,
-                    position.Menge, position.Einzelpreis, position.Gesamtpreis, position.RahmenvertragsHandle);
+                    position.Menge, position.Einzelpreis, position.Gesamtpreis, position.RahmenvertragsHandle,
+                    position.Bezeichnung1, position.Langtext, position.Kostenstelle, position.Kostentraeger);
             }
             return true;
         }
@@ -375,13 +376,17 @@ namespace Sagede.OfficeLine.Wawi.BelegEngine
             return true;
         }
 
-        /// <summary>The tier of the account's price list with the highest AbMenge not above Menge, else the article's Vkpreis.</summary>
+        /// <summary>
+        /// The tier of the account's price list with the highest AbMenge not above the quantity in sales units,
+        /// else the article's Vkpreis; both are per sales unit and are scaled to the position's unit.
+        /// </summary>
         public void RefreshArtikelpreis()
         {
+            decimal verhaeltnis = artikel.Faktor(Mengenart) / artikel.Faktor(ArtikelMengenart.VerkaufsmengeneinheitVME);
             object preis = beleg.Mandant.MainDevice.Scalar(
                 "SELECT Einzelpreis FROM KHKPreislistenArtikel WHERE Mandant = @p0 AND ListeID = @p1 AND Artikelnummer = @p2 AND AbMenge <= @p3 ORDER BY AbMenge DESC LIMIT 1",
-                beleg.Mandant.Id, beleg.Preisliste, Artikelnummer, Menge);
-            Einzelpreis = preis == null ? artikel.Vkpreis : (decimal)preis;
+                beleg.Mandant.Id, beleg.Preisliste, Artikelnummer, Menge * verhaeltnis);
+            Einzelpreis = (preis == null ? artikel.Vkpreis : (decimal)preis) * verhaeltnis;
         }
 
         public void Calculate()

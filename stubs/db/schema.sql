@@ -73,6 +73,7 @@ CREATE TABLE KHKVKBelege (
 CREATE TABLE KHKVKBelegePositionen (
   Mandant smallint NOT NULL, BelPosID integer NOT NULL, BelID integer NOT NULL, Position integer NOT NULL, Positionstyp text NOT NULL,
   Artikelnummer text, Menge numeric NOT NULL, Einzelpreis numeric NOT NULL, Gesamtpreis numeric NOT NULL, RahmenvertragsHandle integer NOT NULL,
+  Bezeichnung1 text, Langtext text, Kostenstelle text, Kostentraeger text,
   PRIMARY KEY (Mandant, BelPosID));
 
 CREATE TABLE KHKEKBelege (LIKE KHKVKBelege INCLUDING ALL);

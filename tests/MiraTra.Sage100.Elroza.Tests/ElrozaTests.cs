@@ -26,13 +26,14 @@ namespace MiraTra.Sage100.Elroza.Tests
             schrauben.SetChild(Rows(Fields(("PlatzId", 1), ("Menge", 15m)), Fields(("PlatzId", 2), ("Menge", 10m))), "Lager");
             var request = Auftrag(schrauben, Fields(("Artikelnummer", "B200"), ("Menge", 3m)));
             request.Fill("KHKVKBelege_Dringend", true);
+            request.Fill("AnsprechpartnerHandle", 1);
 
             var result = Create(request);
 
             Assert.Equal(DataActionResultStatus.Succeeded, result.Status);
             Assert.Equal(result.Data["Belegnummer"], Kopf("Belegnummer", result));
             Assert.Equal(190.00m, Kopf("Nettobetrag", result)); // 25 x 0.40 (tier from 10) + 3 x 60.00
-            Assert.Equal((190.00m, 226.10m), (result.Data["Nettobetrag"], result.Data["Bruttobetrag"]));
+            Assert.Equal((190.00m, 226.10m, 1), (result.Data["Nettobetrag"], result.Data["Bruttobetrag"], result.Data["AnsprechpartnerHandle"]));
             var positionen = Positionen(result);
             Assert.Equal(new object[] { 10.00m, 180.00m }, positionen.Select(p => p["Gesamtpreis"]));
             Assert.Equal(new object[] { 15m, 10m }, positionen[0].GetChild("Lager").Select(l => l["Menge"]));
@@ -72,16 +73,18 @@ namespace MiraTra.Sage100.Elroza.Tests
             Assert.Equal("Titel,Artikel,Zwischensumme,Text", Positionstypen(result));
             Assert.Equal(new object[] { "Befestigung", "Holzschraube 4x40", "Summe Befestigung", null }, Positionen(result).Select(p => p["Bezeichnung"]));
             Assert.Equal(3.60m, result.Data["Nettobetrag"]); // 10 x 0.40 less 10 %
+            Assert.Equal("Befestigung,Holzschraube 4x40,Summe Befestigung,Lieferung frei Haus", Gespeichert("COALESCE(Langtext, Bezeichnung1)", result));
         }
 
         [Fact]
         public void FrameworkContractSetsItsPriceAndAddsItsTextBeforeTheLine()
         {
-            var result = Create(Auftrag(Fields(("Artikelnummer", "B200"), ("Menge", 2m), ("RahmenvertragID", 1), ("Liefertermin", "2027-05-01"))));
+            var result = Create(Auftrag(Fields(("Artikelnummer", "B200"), ("Menge", 2m), ("RahmenvertragID", 1), ("Liefertermin", "2027-05-01"), ("Kostenstelle", "KST-40"))));
 
             Assert.Equal("Text,Artikel", Positionstypen(result));
             Assert.Equal(55.00m, Positionen(result)[1]["Einzelpreis"]);
             Assert.Equal(1, tenant.Scalar("SELECT RahmenvertragsHandle FROM KHKVKBelegePositionen WHERE Mandant = 1 AND BelID = @p0 AND Positionstyp = 'Artikel'", result.Data["Handle"]));
+            Assert.Equal("Rahmenvertrag RV-1: Kupferkabel zum Festpreis/,/KST-40", Gespeichert("COALESCE(Langtext, '') || '/' || COALESCE(Kostenstelle, '')", result));
         }
 
         [Fact]
@@ -111,11 +114,11 @@ namespace MiraTra.Sage100.Elroza.Tests
         [Fact]
         public void PreisfindingGivesPriceDiscountAndTotal()
         {
-            var bo = new strVKArtikelPreisfinding { Kundennummer = "D10000", Artikelnummer = "A100", Menge = 50, Mengeneinheit = "Stk" };
+            var bo = new strVKArtikelPreisfinding { Kundennummer = "D10000", Artikelnummer = "A100", Menge = 2, Mengeneinheit = "Pak" };
 
             new VKArtikelPreisfindingImpl().Execute(tenant.Mandant, bo);
 
-            Assert.Equal((0.35m, 0m, 0m, 17.50m), (bo.Einzelpreis, bo.Rabattbetrag, bo.RabattProzent, bo.Gesamtpreis));
+            Assert.Equal((35.00m, 0m, 0m, 70.00m), (bo.Einzelpreis, bo.Rabattbetrag, bo.RabattProzent, bo.Gesamtpreis));
         }
 
         [Fact]
@@ -244,7 +247,10 @@ namespace MiraTra.Sage100.Elroza.Tests
             => tenant.Scalar($"SELECT {feld} FROM KHKVKBelege WHERE Mandant = 1 AND BelID = @p0", result.Data["Handle"]);
 
         private string Positionstypen(DataActionResult<DataContainer> result)
-            => (string)tenant.Scalar("SELECT string_agg(Positionstyp, ',' ORDER BY Position) FROM KHKVKBelegePositionen WHERE Mandant = 1 AND BelID = @p0", result.Data["Handle"]);
+            => Gespeichert("Positionstyp", result);
+
+        private string Gespeichert(string ausdruck, DataActionResult<DataContainer> result)
+            => (string)tenant.Scalar($"SELECT string_agg({ausdruck}, ',' ORDER BY Position) FROM KHKVKBelegePositionen WHERE Mandant = 1 AND BelID = @p0", result.Data["Handle"]);
 
         private static DataContainerSet Positionen(DataActionResult<DataContainer> result) => result.Data.GetChild("Positionen");
 

@@ -27,7 +27,7 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic.Mapping
             dto.Liefertermin = beleg.Liefertermin;
             dto.ZKDBezeichnung = beleg.ZKDBezeichnung;
             dto.Projektnummer = beleg.Hauptvorgang?.VKProjektnummer ?? "";
-            dto.AnsprechpartnerHandle = beleg.A1AnsprechpartnerHandle;
+            dto.AnsprechpartnerHandle = beleg.A0AnsprechpartnerHandle;
 
             dto.A1AdressNummer = beleg.A1AdressNummer;
             dto.A1Anrede = beleg.A1Anrede;
