@@ -102,12 +102,12 @@ namespace MiraTra.Sage100.Elroza.Tests
         [Fact]
         public void VKBelegImplSavesSalesDocument()
         {
-            var dto = new BelegDto { Kennzeichen = "VLL", A0Konto = "D10001" };
+            var dto = new BelegDto { Kennzeichen = "VLL", A0Konto = "D10001", A1Name1 = "Baustelle Ost", A1AnsprechpartnerHandle = 3 };
             dto.Positionen.Add(new BelegPositionDto { Artikelnummer = "C300", Menge = 2 });
 
             var beleg = new VKBelegImpl().Create(tenant.Mandant, dto);
 
-            Assert.Equal(96.30m, beleg.Bruttobetrag); // 2 x 45.00 plus 7 %
+            Assert.Equal((96.30m, "Baustelle Ost", 3, 0), (beleg.Bruttobetrag, beleg.A1Name1, beleg.A1AnsprechpartnerHandle, beleg.A2AnsprechpartnerHandle)); // 2 x 45.00 plus 7 %
             Assert.Equal(90.00m, tenant.Scalar("SELECT Nettobetrag FROM KHKVKBelege WHERE Mandant = 1 AND BelID = @p0", beleg.Handle));
         }
 

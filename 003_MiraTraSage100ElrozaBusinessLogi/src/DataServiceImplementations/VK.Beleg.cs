@@ -65,7 +65,7 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic.DataServiceImplementations
                     beleg.A1Ort = dto.A1Ort;
                     beleg.A1Strasse = dto.A1Strasse;
                     if (dto.A1AnsprechpartnerHandle > 0 && LookUps.IsAnsprechpartnerFromKonto(mandant, dto.A0Konto, dto.A1AnsprechpartnerHandle))
-                        beleg.A2Ansprechpartner = dto.A1AnsprechpartnerHandle.ToString();
+                        beleg.A1AnsprechpartnerHandle = dto.A1AnsprechpartnerHandle;
                 }
 
                 if (!String.IsNullOrWhiteSpace(dto.A2Konto))
