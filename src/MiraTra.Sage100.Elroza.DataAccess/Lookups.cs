@@ -53,9 +53,9 @@ namespace MiraTra.Sage100.Elroza.DataAccess
           ansprechpartnerNummer
       );
 
-      string kotoResult = mandant.MainDevice.Lookup.GetString(fields, tables, whereCondition, string.Empty);
+      string kontoResult = mandant.MainDevice.Lookup.GetString(fields, tables, whereCondition, string.Empty);
 
-      return kotoResult.Equals(a0Konto, System.StringComparison.OrdinalIgnoreCase);
+      return kontoResult.Equals(a0Konto, System.StringComparison.OrdinalIgnoreCase);
     }
 
     /// <summary>
@@ -146,11 +146,11 @@ namespace MiraTra.Sage100.Elroza.DataAccess
     public static bool BelegExists(Mandant mandant, int belid, Erfassungsart erfassungsart)
     {
       // Sales documents are read from KHKVKBelege; every other Erfassungsart reads KHKEKBelege.
-      string beleTbale = erfassungsart == Erfassungsart.Verkauf ? "KHKVKBelege" : "KHKEKBelege";
+      string belegTabelle = erfassungsart == Erfassungsart.Verkauf ? "KHKVKBelege" : "KHKEKBelege";
 
       return mandant.MainDevice.Lookup.RowExists(
           "Belid",
-          beleTbale,
+          belegTabelle,
           string.Format(
               "Mandant={0} and Belid={1}",
               mandant.Id,
@@ -165,11 +165,11 @@ namespace MiraTra.Sage100.Elroza.DataAccess
     public static int BelegVorgangsId(Mandant mandant, int belid, Erfassungsart erfassungsart)
     {
 
-      string beleTbale = erfassungsart == Erfassungsart.Verkauf ? "KHKVKBelege" : "KHKEKBelege";
+      string belegTabelle = erfassungsart == Erfassungsart.Verkauf ? "KHKVKBelege" : "KHKEKBelege";
 
       return mandant.MainDevice.Lookup.GetInt32(
           "VorID",
-          beleTbale,
+          belegTabelle,
           string.Format(
               "Mandant={0} and Belid={1}",
               mandant.Id,
@@ -183,7 +183,7 @@ namespace MiraTra.Sage100.Elroza.DataAccess
     /// </summary>
     public static bool IsAnsprechpartnerFromAdresse(Mandant mandant, int a1AdressNummer, int a1AnsprechpartnerHandle)
     {
-      int AdressenFromAnsprechpartner = mandant.MainDevice.Lookup.GetInt32(
+      int adresseFromAnsprechpartner = mandant.MainDevice.Lookup.GetInt32(
             "Adresse",
             "KHKAnsprechpartner",
             string.Format(
@@ -193,7 +193,7 @@ namespace MiraTra.Sage100.Elroza.DataAccess
             )
         );
 
-      return AdressenFromAnsprechpartner == a1AdressNummer;
+      return adresseFromAnsprechpartner == a1AdressNummer;
     }
 
     /// <summary>
