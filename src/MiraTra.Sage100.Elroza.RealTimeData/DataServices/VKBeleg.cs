@@ -45,11 +45,11 @@ namespace MiraTra.Sage100.Elroza.RealTimeData.DataServices
             this.FillBo(this.Mandant, bo, request.Data);
             TraceLog.LogObject("VK-FillBo", bo);
             BelegDto dto;
-            var Imple = new MiraTra.Sage100.Elroza.BusinessLogic.DataServiceImplementations.BelegImpl();
+            var belegImpl = new MiraTra.Sage100.Elroza.BusinessLogic.DataServiceImplementations.BelegImpl();
 
             try
             {
-                dto = Imple.Create(this.Mandant, bo, Sagede.OfficeLine.Wawi.Tools.Erfassungsart.VKBeleg); ;
+                dto = belegImpl.Create(this.Mandant, bo, Sagede.OfficeLine.Wawi.Tools.Erfassungsart.VKBeleg);
             }
 
             catch (BadRequestException bre)
@@ -262,9 +262,9 @@ namespace MiraTra.Sage100.Elroza.RealTimeData.DataServices
             {
                 foreach (DataContainer positionRow in positionen)
                 {
-                    var bbo = new BelegPositionDto();
-                    this.FillBoVKBelegPosition(mandant, bbo, positionRow);
-                    bo.Positionen.Add(bbo);
+                    var positionBo = new BelegPositionDto();
+                    this.FillBoVKBelegPosition(mandant, positionBo, positionRow);
+                    bo.Positionen.Add(positionBo);
                 }
             }
 		}
@@ -363,9 +363,9 @@ namespace MiraTra.Sage100.Elroza.RealTimeData.DataServices
             {
                 foreach (DataContainer lagerRow in lager)
                 {
-                    var bbo = new BelegPositionLagerDto();
-                    FillBoVKBelegPositionLager(bbo, lagerRow);
-                    bo.Lager.Add(bbo);
+                    var lagerBo = new BelegPositionLagerDto();
+                    FillBoVKBelegPositionLager(lagerBo, lagerRow);
+                    bo.Lager.Add(lagerBo);
                 }
             }
 		}
