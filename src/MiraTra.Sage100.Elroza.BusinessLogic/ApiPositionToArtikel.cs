@@ -122,10 +122,10 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic
                 {
                     // The text position is added to the document at once, so it lands before the
                     // article position, which is only added at the end.
-                    var b = new BelegPosition(beleg);
-                    b.Initialize(Positionstyp.Text);
-                    b.GetRavTexte(dtoPosition.RahmenvertragID);
-                    beleg.Positionen.Add(b);
+                    var ravTextPosition = new BelegPosition(beleg);
+                    ravTextPosition.Initialize(Positionstyp.Text);
+                    ravTextPosition.GetRavTexte(dtoPosition.RahmenvertragID);
+                    beleg.Positionen.Add(ravTextPosition);
                 }
                 else
                 {

@@ -81,22 +81,21 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic.Helper
         /// <returns></returns>
         private static decimal CalcVerkaufsMengeToLagerMenge(decimal mengeVerkauf, MengenUmrechnung mengenUmrechnung)
         {
-            decimal menge1 = Sagede.OfficeLine.Shared.ArtikelMengen.Transform(mengeVerkauf,
+            decimal mengeVkEk = Sagede.OfficeLine.Shared.ArtikelMengen.Transform(mengeVerkauf,
                                                               mengenUmrechnung.MengenumrechnungVP2VkEk,
                                                               true,
                                                               mengenUmrechnung.DezimalstellenVkEk,
                                                               (short)0);
-            decimal menge2 = Sagede.OfficeLine.Shared.ArtikelMengen.Transform(menge1,
+            decimal mengeBasis = Sagede.OfficeLine.Shared.ArtikelMengen.Transform(mengeVkEk,
                                                               mengenUmrechnung.MengenumrechnungVkEk2Basis,
                                                               true,
                                                               mengenUmrechnung.DezimalstellenBME,
                                                               (short)0);
-            decimal menge3 = Sagede.OfficeLine.Shared.ArtikelMengen.Transform(menge2,
+            return Sagede.OfficeLine.Shared.ArtikelMengen.Transform(mengeBasis,
                                                           mengenUmrechnung.MengenumrechnungLager2Basis,
                                                           false,
                                                           mengenUmrechnung.DezimalstellenLME,
                                                           (short)2);
-            return menge3;
         }
 
     }
