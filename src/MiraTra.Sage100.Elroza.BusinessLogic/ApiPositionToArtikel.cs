@@ -210,7 +210,7 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic
             // The contract counts as ended only when this flag equals -1. Null or any other value
             // passes.
             if (rav.IstBeendet.HasValue &&
-                rav.IstBeendet.Value == (short)-1)
+                rav.IstBeendet.Value == -1)
             {
                 TraceLog.LogVerbose($"Rahmenvertrag {position.RahmenvertragsHandle} ist beendet.");
                 return false;
@@ -225,7 +225,7 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic
                 return false;
             }
 
-            bool ueberbuchbar = (rav.Ueberbuchbar.HasValue && rav.Ueberbuchbar.Value == (short)-1);
+            bool ueberbuchbar = (rav.Ueberbuchbar.HasValue && rav.Ueberbuchbar.Value == -1);
             if (!ueberbuchbar)
             {
                 // Only reached when overbooking isn't allowed, so false is always passed here.
@@ -238,7 +238,6 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic
                 }
             }
 
-            decimal? rahmenpreis = rav.Rahmenpreis;
             // A missing contract price, or one of zero or less, rejects the contract.
             if (!rav.Rahmenpreis.HasValue || rav.Rahmenpreis.Value <= 0)
             {
@@ -249,7 +248,7 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic
             {
                 // The contract price overrides the incoming or list price. IstEinzelpreisManuell
                 // keeps whatever value it had.
-                position.Einzelpreis = rahmenpreis.Value;
+                position.Einzelpreis = rav.Rahmenpreis.Value;
                 return true;
             }
         }

@@ -32,7 +32,7 @@ namespace MiraTra.Sage100.Elroza.BusinessLogic.DataServiceImplementations
                     ExceptionHelper.ThrowBadRequestException("Die Mengeneinheit '" + bo.Mengeneinheit + "' ist für den Artikel '" + bo.Artikelnummer + "' nicht gültig.");
 
                 position.Mengenart = mengenart.Value;
-                position.RefreshBasismenge(true, (short)2);
+                position.RefreshBasismenge(true, 2);
 
                 position.RefreshArtikelpreis();
                 position.Calculate();
